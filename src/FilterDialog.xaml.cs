@@ -228,8 +228,10 @@ namespace TeltaTro.MelsaNex.Dialogs
             // for character/date/datetime only
             if (colType == SortItem.ColumnType.StringColumn || colType == SortItem.ColumnType.DateTimeColumn)
             {
-                // Only constants quoted at both ends go through GetUnquotedString. Anything else
-                // is shown as stored.
+                // The trailing space that the stored form keeps after the closing quote is
+                // dropped first. Only constants quoted at both ends go through GetUnquotedString.
+                // Anything else is shown as stored.
+                opString = opString?.TrimEnd(' ');
                 if (opString != null && opString.StartsWith("\"") && opString.EndsWith("\""))
                 {
                     opString = _sortFilterController.GetUnquotedString(opString);
