@@ -215,12 +215,12 @@ namespace TeltaTro.MelsaNex.Dialogs
         {
             // handle this one first...
             bool isNegated = false;
-            // -36 is TokNotLike. It is folded into 36 so one LIKE case handles both, and isNegated
-            // only turns Contains into DoesNotContain.
-            if(opToken == -36)
+            // TokNotLike is folded into TokLike so one LIKE case handles both, and isNegated only
+            // turns Contains into DoesNotContain.
+            if(opToken == TokNotLike)
             {
                 isNegated = true;
-                opToken = 36;
+                opToken = TokLike;
             }
 
             // things are actually a lot simpler down this pathway (to start with!)
@@ -260,32 +260,32 @@ namespace TeltaTro.MelsaNex.Dialogs
                         // An unlisted token leaves the current selection unchanged.
                         switch (opToken)
                         {
-                            case 21:   // <>
+                            case TokNotEqu:   // <>
                                 {
                                     SelectComboBoxItemByText(comboBox, Properties.Resources.Filter_Operator_DoesNotEqual);
                                 }
                                 break;
-                            case 25:   // >
+                            case TokGreat:   // >
                                 {
                                     SelectComboBoxItemByText(comboBox, Properties.Resources.Filter_Operator_After);
                                 }
                                 break;
-                            case 23:   // >=
+                            case TokGreatEqu:   // >=
                                 {
                                     SelectComboBoxItemByText(comboBox, Properties.Resources.Filter_Operator_AfterOrEqualTo);
                                 }
                                 break;
-                            case 24:   // <
+                            case TokLess:   // <
                                 {
                                     SelectComboBoxItemByText(comboBox, Properties.Resources.Filter_Operator_Before);
                                 }
                                 break;
-                            case 22:   // <=
+                            case TokLessEqu:   // <=
                                 {
                                     SelectComboBoxItemByText(comboBox, Properties.Resources.Filter_Operator_BeforeOrEqualTo);
                                 }
                                 break;
-                            case 20:   // =
+                            case TokEqu:   // =
                                 {
                                     // An empty constant with = means the IsEmpty operator, which
                                     // also uses the " = " tag.
@@ -316,27 +316,27 @@ namespace TeltaTro.MelsaNex.Dialogs
                     {
                         switch (opToken)
                         {
-                            case 21:   // <>
+                            case TokNotEqu:   // <>
                                 {
                                     SelectComboBoxItemByText(comboBox, Properties.Resources.Filter_Operator_DoesNotEqual);
                                 }
                                 break;
-                            case 25:   // >
+                            case TokGreat:   // >
                                 {
                                     SelectComboBoxItemByText(comboBox, Properties.Resources.Filter_Operator_GreaterThan);
                                 }
                                 break;
-                            case 23:   // >=
+                            case TokGreatEqu:   // >=
                                 {
                                     SelectComboBoxItemByText(comboBox, Properties.Resources.Filter_Operator_GreaterThanOrEqual);
                                 }
                                 break;
-                            case 24:   // <
+                            case TokLess:   // <
                                 {
                                     SelectComboBoxItemByText(comboBox, Properties.Resources.Filter_Operator_LessThan);
                                 }
                                 break;
-                            case 22:   // <=
+                            case TokLessEqu:   // <=
                                 {
                                     SelectComboBoxItemByText(comboBox, Properties.Resources.Filter_Operator_LessThanOrEqual);
                                 }
@@ -362,32 +362,32 @@ namespace TeltaTro.MelsaNex.Dialogs
                     {
                         switch (opToken)
                         {
-                            case 21:  // <>
+                            case TokNotEqu:  // <>
                                 {
                                     SelectComboBoxItemByText(comboBox, Properties.Resources.Filter_Operator_DoesNotEqual);
                                 }
                                 break;
-                            case 25:  // >
+                            case TokGreat:  // >
                                 {
                                     SelectComboBoxItemByText(comboBox, Properties.Resources.Filter_Operator_After);
                                 }
                                 break;
-                            case 23:  // >=
+                            case TokGreatEqu:  // >=
                                 {
                                     SelectComboBoxItemByText(comboBox, Properties.Resources.Filter_Operator_AfterOrEqualTo);
                                 }
                                 break;
-                            case 24:  // <
+                            case TokLess:  // <
                                 {
                                     SelectComboBoxItemByText(comboBox, Properties.Resources.Filter_Operator_Before);
                                 }
                                 break;
-                            case 22:  // <=
+                            case TokLessEqu:  // <=
                                 {
                                     SelectComboBoxItemByText(comboBox, Properties.Resources.Filter_Operator_BeforeOrEqualTo);
                                 }
                                 break;
-                            case 36: // LIKE
+                            case TokLike: // LIKE
                                 {
                                     // An empty LIKE constant is shown as Equals.
                                     if (string.IsNullOrEmpty(opString))
