@@ -840,15 +840,15 @@ namespace TeltaTro.MelsaNex.Dialogs
         {
             // The second condition is validated even if the first fails, so both error flags can
             // show at once.
-            bool firstVisible = IsTextBoxValid(txtValue, cbOperators, errorFlag);
-            bool secondVisible = true; // don't need to check for invalid entries if not used!
+            bool firstValid = IsTextBoxValid(txtValue, cbOperators, errorFlag);
+            bool secondValid = true; // don't need to check for invalid entries if not used!
 
             if (IsSecondConditionUsed())
             {
-                secondVisible = IsTextBoxValid(txtValue2, cbOperators2, errorFlag2);
+                secondValid = IsTextBoxValid(txtValue2, cbOperators2, errorFlag2);
             }
 
-            return (firstVisible && secondVisible);
+            return (firstValid && secondValid);
         }
 
         private bool IsTextBoxValid(TextBox textBox, ComboBox comboBox, Image errorIndicator)
