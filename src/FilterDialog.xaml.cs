@@ -578,8 +578,8 @@ namespace TeltaTro.MelsaNex.Dialogs
             int firstToken;
             string firstConst;
             GetOperatorAndConstant(cbOperators, txtValue, out firstToken, out firstConst);
-            int secondToken = 0;
-            string secondConst = null;
+            int secondToken;
+            string secondConst;
             GetOperatorAndConstant(cbOperators2, txtValue2, out secondToken, out secondConst);
 
             bool combineWithOr = rbOr.IsChecked == true;
